@@ -208,7 +208,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                             Image image = (Image)oData;
                             IGAImage gaImage = ImageUtils.ConvertImageToGAImage(image);
                             Document.AddImage(it, gaImage);
-                            FireScannerEvent(ScannerEventType.UPDATE_DEVICE_IMAGE, it);
+                            FireScannerEvent(ScannerEventType.GotImage, it);
                         }
                     }
                 }
@@ -311,8 +311,8 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                         {
                             Log.Write("Device: ScanDocument: Got chip photo");
                             IGAImage gaImage = ImageUtils.LoadGAImageFromMemory((byte[])oData, ImageFormat.FE_JPEG);
-                            Document.AddImage(DocImageType.DI_PASSPORT, gaImage);
-                            FireScannerEvent(ScannerEventType.UPDATE_DEVICE_IMAGE, DocImageType.DI_PASSPORT);
+                            Document.AddImage(DocImageType.Photo, gaImage);
+                            FireScannerEvent(ScannerEventType.GotImage, DocImageType.Photo);
                         }
 
                     }
@@ -326,7 +326,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             finally
             {
                 Document.Data.UpdateFieldSet();
-                FireScannerEvent(ScannerEventType.UPDATE_DEVICE_IMAGE_DONE);
+                FireScannerEvent(ScannerEventType.DocComplete);
             }
 
             Log.Write("Device: GetDocumentData: Done");
@@ -377,11 +377,11 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             bool fOK = true;
             switch (itIn)
             {
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_VIS: itOut = SDKExtra.DataFieldToSend.SSVISIBLEIMAGE; break;
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_IR: itOut = SDKExtra.DataFieldToSend.SSIRIMAGE; break;
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_UV: itOut = SDKExtra.DataFieldToSend.SSUVIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Visible: itOut = SDKExtra.DataFieldToSend.SSVISIBLEIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Infrared: itOut = SDKExtra.DataFieldToSend.SSIRIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Ultraviolet: itOut = SDKExtra.DataFieldToSend.SSUVIMAGE; break;
 
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_PASSPORT: itOut = SDKExtra.DataFieldToSend.SSPHOTOIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Photo: itOut = SDKExtra.DataFieldToSend.SSPHOTOIMAGE; break;
 
                 // Unmapped types return false, and the SSCODELINE value written to the out
                 // parameter carries no meaning.
@@ -396,11 +396,11 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             bool fOK = true;
             switch (itIn)
             {
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_VIS: itOut = DataType.SSVISIBLEIMAGE; break;
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_IR: itOut = DataType.SSIRIMAGE; break;
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_UV: itOut = DataType.SSUVIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Visible: itOut = DataType.SSVISIBLEIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Infrared: itOut = DataType.SSIRIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Ultraviolet: itOut = DataType.SSUVIMAGE; break;
 
-                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.DI_PASSPORT: itOut = DataType.SSPHOTOIMAGE; break;
+                case CalveRio.EPIBuilder.EPIDocumentInfo.DocImageType.Photo: itOut = DataType.SSPHOTOIMAGE; break;
 
                 default: fOK = false; itOut = default(DataType); break;
             }
@@ -435,20 +435,20 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
 
                     case EventCode.EVENT_CONNECTED:
                         {
-                            FireScannerEvent(ScannerEventType.CONNECTED);
+                            FireScannerEvent(ScannerEventType.Ready);
                             break;
                         }
 
                     case EventCode.EVENT_DISCONNECTED:
                         {
-                            FireScannerEvent(ScannerEventType.DISCONNECTED);
+                            FireScannerEvent(ScannerEventType.Disconnected);
                             break;
                         }
 
                     // The host is told a document is opening before the previous document's data
                     // is cleared.
                     case EventCode.EVENT_OPENED:
-                        FireScannerEvent(ScannerEventType.DOCUMENT_OPENING);
+                        FireScannerEvent(ScannerEventType.DocInserted);
                         Document.Clear();
                         break;
 
@@ -485,7 +485,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             if ((ErrorCode.DEVICENOTFOUND_ERROR != aErrorCode) &&
                 (ErrorCode.COMMANDTIMEDOUT_ERROR != aErrorCode))
             {
-                FireScannerEvent(ScannerEventType.ERROR, aErrorMessage);
+                FireScannerEvent(ScannerEventType.Error, aErrorMessage);
             }
         }
 

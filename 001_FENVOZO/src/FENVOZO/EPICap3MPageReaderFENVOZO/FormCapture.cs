@@ -165,9 +165,9 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
         /// </summary>
         private void UpdateImage(DocImageType imageType)
         {
-            if (imageType == DocImageType.DocImageTypeImprintedImage)
+            if (imageType == DocImageType.Visible)
                 UpdateImage(imageType, picDocument);
-            if (imageType == DocImageType.DocImageTypeChipRawPhotoImage)
+            if (imageType == DocImageType.Photo)
                 UpdateImage(imageType, picPhoto);
         }
 
@@ -263,24 +263,24 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             Log.Write("FormCapture: Notify: {0}", args.Event);
             switch (args.Event)
             {
-                case ScannerEventType.ScannerEventTypeStartScan:
+                case ScannerEventType.DocInserted:
                     Invoke(new Action(StartScanDocument));
                     break;
-                case ScannerEventType.ScannerEventTypeImageCaptured:
+                case ScannerEventType.GotImage:
                     // For this event, Data is expected to carry the DocImageType of the captured
                     // image.
                     Invoke(new Action<DocImageType>(UpdateImage), (DocImageType)args.Data);
                     break;
-                case ScannerEventType.ScannerEventTypeScanningBegin:
+                case ScannerEventType.Scanning:
                     Invoke(new Action<string>(ShowPrompt), Strings.PromptScanning);
                     break;
-                case ScannerEventType.ScannerEventTypeChipReadingBegin:
+                case ScannerEventType.ReadingChip:
                     Invoke(new Action<string>(ShowPrompt), Strings.PromptReadingChip);
                     break;
-                case ScannerEventType.ScannerEventTypeValidationBegin:
+                case ScannerEventType.Processing:
                     Invoke(new Action<string>(ShowPrompt), Strings.PromptProcessing);
                     break;
-                case ScannerEventType.ScannerEventTypeScanningComplete:
+                case ScannerEventType.DocComplete:
                     Invoke(new Action(FinishScanDocument));
                     break;
             }

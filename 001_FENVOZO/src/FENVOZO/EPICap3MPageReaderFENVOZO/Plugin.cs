@@ -99,7 +99,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
         {
             switch (args.Event)
             {
-                case ScannerEventType.SCANNER_DISCONNECT:
+                case ScannerEventType.Disconnected:
                     CaptureEventUtils.LogEPIEvent(
                         EPIEventType.EPIEVENT_DEVICE_CONNECTION_LOST,
                         this,
@@ -109,7 +109,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                         );
                     break;
 
-                case ScannerEventType.SCANNER_DATA_AVAILABLE:
+                case ScannerEventType.DocComplete:
                     // A scanner read prompts the host to capture only while InCaptureDialog is
                     // false.
                     if (!this.InCaptureDialog)
@@ -119,7 +119,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                     }
                     break;
 
-                case ScannerEventType.SCANNER_DATA:
+                case ScannerEventType.GotImage:
                     CaptureEventUtils.LogEPIEvent(
                         EPIEventType.EPIEVENT_DEVICE_IMAGE_CAPTURED,
                         this,

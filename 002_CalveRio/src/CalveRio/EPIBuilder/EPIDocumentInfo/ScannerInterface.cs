@@ -141,7 +141,8 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
         RemoveDoc = 9,
         GotDocType = 10,
         GotImage = 11,
-        DocComplete = 12
+        DocComplete = 12,
+        Disconnected = 13
     }
 
     // Arguments for scanner daemon events

@@ -167,6 +167,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                     form.Text = stCaption;
                 }
 
+                this.InCaptureDialog = true;
                 result = form.ShowDialog();
                 if (result != DialogResult.OK)
                 {
@@ -193,6 +194,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             }
             finally
             {
+                this.InCaptureDialog = false;
                 if (form != null)
                 {
                     form.Dispose();
@@ -229,6 +231,9 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                     this.Settings = (
                         CalveRio.EPIBuilder.EPIDocumentInfo
                         .DocumentScanSettings)value;
+                    // An opened device keeps the settings it was opened with; point it at these.
+                    if (this.Device != null)
+                        this.Device.Settings = this.Settings;
                 }
             }
         }

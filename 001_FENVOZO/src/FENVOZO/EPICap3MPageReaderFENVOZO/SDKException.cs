@@ -46,7 +46,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             {
                 string stMessage = null;
 
-                stMessage = string.Format(Strings.ErrSDKFormat, this.SDKError);
+                stMessage = string.Format(Strings.ErrSDKFormat, (int)this.SDKError, this.SDKError);
 
                 return stMessage;
             }

@@ -141,6 +141,7 @@ public class DialogTests
     [Fact]
     public void AReaderThatCannotStartClosesTheDialogWithTheSdkError()
     {
+        Environment.SetEnvironmentVariable("MMM_READER_WINDOW", null);
         Plugin plugin = ReaderWindow.OpenPlugin(null, false);
         Exception error = Record.Exception(() => plugin.CaptureUI(0, 0, null, false));
         Assert.Equal("ImageCapture failed between attempts. Re-initialize scanner.\n\n" +

@@ -75,7 +75,7 @@ internal sealed class ReaderWindow : IDisposable
         }
     }
 
-    public static object Field(object o, string stName)
+    private static object Field(object o, string stName)
     {
         return o.GetType().GetField(stName, System.Reflection.BindingFlags.Instance |
             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);

@@ -46,6 +46,8 @@ public class PluginTests
     [Fact]
     public void DriverExtraDataChoosesTheImageTypesOfTheNextCapture()
     {
+        // Before InitDevice an image string is discarded.
+        new Plugin().DriverExtraData = "infrared";
         using (ReaderWindow window = new ReaderWindow())
         {
             RecordingCallback callback = new RecordingCallback();

@@ -27,7 +27,7 @@ namespace EPIUtils
                 // LoadGAImageFromMemory below.
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
 
-                byte[] imageBytes = ms.GetBuffer();
+                byte[] imageBytes = ms.ToArray();
 
                 gaimage = ImageUtils.LoadGAImageFromMemory(
                     imageBytes, EPIBUILDER.ImageFormat.kImageFormat_BMP_RGB24);

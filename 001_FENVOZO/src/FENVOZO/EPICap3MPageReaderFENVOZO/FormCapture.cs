@@ -75,8 +75,10 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
 
         private void ClearDisplay()
         {
-            picPhoto.Image = null;
-            picDocument.Image = null;
+            using (Image old = picPhoto.Image)
+                picPhoto.Image = null;
+            using (Image old = picDocument.Image)
+                picDocument.Image = null;
             txtDocType.Text = null;
             txtName.Text = null;
             txtMRZ.Text = null;
@@ -179,7 +181,8 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             var img = this.Document.GetImage(imageType);
             if (img != null)
                 image = ImageUtils.ConvertGAImageToImage(img);
-            control.Image = image;
+            using (Image old = control.Image)
+                control.Image = image;
             control.Refresh();
         }
 

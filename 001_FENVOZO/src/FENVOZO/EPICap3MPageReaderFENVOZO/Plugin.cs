@@ -222,7 +222,8 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
                 // InitDevice creates fresh settings, so values set before it are discarded.
                 if (value is string)
                 {
-                    this.Settings.SetImageString(value);
+                    if (this.Settings != null)
+                        this.Settings.SetImageString(value);
                 }
                 else if (
                     value is CalveRio.EPIBuilder.EPIDocumentInfo

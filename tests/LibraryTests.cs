@@ -49,7 +49,7 @@ public class LibraryTests
         Assert.Equal("KNOWNDOCTYPE", info.Item(0).Name);
         Assert.Equal("ERIKSSON", info.get_Value("SURNAME"));
         Assert.Equal("740812", info.get_Value("DOB"));
-        Assert.Equal("010101", info.get_Value("EXPIRY"));
+        Assert.Equal("000000", info.get_Value("EXPIRY"));
         Assert.Equal(1, info.get_Value("VALID"));
         info.Surname = "OTHER";
         Assert.Equal("ERIKSSON", info.get_Value("SURNAME"));
@@ -115,6 +115,13 @@ public class LibraryTests
             Assert.False(loaded.ShowValidationErrors);
             Assert.True(loaded.ShowTestResults);
 
+            saved.ClearImageTypes();
+            foreach (DocImageType it in Enum.GetValues(typeof(DocImageType)))
+                saved.AddImageType(it);
+            saved.Save(stDevice);
+            loaded.Load(stDevice);
+            Assert.Equal(saved.ImageTypes, loaded.ImageTypes);
+
             loaded.Load(stDevice + " missing");
             Assert.Equal("visible,photo,signature", loaded.GetImageString());
             Assert.True(loaded.ShowValidationErrors);
@@ -158,7 +165,7 @@ public class LibraryTests
     public void BadMrzDateStringsAreNotParsed()
     {
         DateTime date;
-        foreach (string st in new[] { null, "74081", "74AB12", "741312" })
+        foreach (string st in new[] { null, "74081", "74AB12", "741312", "-10812" })
         {
             Assert.False(Dates.ParseMRZDate(st, false, out date), st);
             Assert.Equal(DateTime.MinValue, date);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 // Utilities for dealing with ICAO 9303-style dates
@@ -83,9 +84,9 @@ internal static class ICAODateUtils
 
             // First two chars are year, next two are month, last two are day
             int nYear;
-            // TryParse accepts a leading sign or space, so "-1" passes here and then fails or
-            // throws further on.
-            if (!Int32.TryParse(stDate.Substring(0, 2), out nYear))
+            // Digits only: a sign or space, as in "-1", is rejected.
+            if (!Int32.TryParse(stDate.Substring(0, 2), NumberStyles.None,
+                CultureInfo.InvariantCulture, out nYear))
             { return false; }
 
             int nMonth;
@@ -108,5 +109,9 @@ internal static class ICAODateUtils
     // Fromats a DateTime object as an MRZ-format date (YYMMDD).
 
     public static string FormatMRZDate(DateTime date)
-    { return String.Format("{0:00}{1:00}{2:00}", date.Year % 100, date.Month, date.Day); }
+    {
+        if (!IsValid(date))
+        { return "000000"; }
+        return String.Format("{0:00}{1:00}{2:00}", date.Year % 100, date.Month, date.Day);
+    }
 }

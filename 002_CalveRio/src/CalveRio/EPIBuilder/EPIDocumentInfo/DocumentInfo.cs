@@ -77,7 +77,9 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
         private String Strip(String stIn)
         {
             // '<' is the MRZ filler character; it becomes a space and the ends are trimmed. A null
-            // value throws here.
+            // value stays null.
+            if (stIn == null)
+            { return null; }
             String stOut = stIn.Replace('<', ' ');
             stOut = stOut.Trim();
             return stOut;
@@ -106,7 +108,7 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
             m_setLegacy.Add("GIVENNAME", ref o);
             o = Gender;
             m_setLegacy.Add("GENDER", ref o);
-            // A date not set (MinValue) formats as "010101".
+            // A date not set (MinValue) formats as "000000".
             o = ICAODateUtils.FormatMRZDate(BirthDate);
             m_setLegacy.Add("DOB", ref o);
             o = Nationality;

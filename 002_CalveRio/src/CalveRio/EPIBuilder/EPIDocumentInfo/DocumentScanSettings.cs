@@ -116,8 +116,7 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
 
         private static DocImageType GetImageTypeForName(string stImageType)
         {
-            // Only a subset of types can be named here; the other names written by
-            // GetNameForImageType are not accepted on load.
+            // Every name written by GetNameForImageType is accepted on load.
             switch (stImageType.Trim())
             {
                 case "visible":
@@ -126,8 +125,28 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
                     return DocImageType.Infrared;
                 case "ultraviolet":
                     return DocImageType.Ultraviolet;
+                case "laminate":
+                    return DocImageType.Laminate;
+                case "tamper":
+                    return DocImageType.Tamper;
                 case "photo":
                     return DocImageType.Photo;
+                case "patternreference":
+                    return DocImageType.Patternreference;
+                case "patternmatch":
+                    return DocImageType.Patternmatch;
+                case "pattern2reference":
+                    return DocImageType.Pattern2reference;
+                case "pattern2match":
+                    return DocImageType.Pattern2match;
+                case "confirmreference":
+                    return DocImageType.Confirmreference;
+                case "confirmmatch":
+                    return DocImageType.Confirmmatch;
+                case "blankarea":
+                    return DocImageType.Blankarea;
+                case "dullimage":
+                    return DocImageType.Dullimage;
                 case "signature":
                     return DocImageType.Signature;
                 case "back":

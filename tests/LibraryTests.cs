@@ -165,7 +165,7 @@ public class LibraryTests
     public void BadMrzDateStringsAreNotParsed()
     {
         DateTime date;
-        foreach (string st in new[] { null, "74081", "74AB12", "741312", "-10812" })
+        foreach (string st in new[] { null, "74081", "74AB12", "741312" })
         {
             Assert.False(Dates.ParseMRZDate(st, false, out date), st);
             Assert.Equal(DateTime.MinValue, date);

@@ -149,11 +149,14 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             // Data and image types to send in opened event
             Check(Reader.GetSettings(out expectedSettings));
             // Set bits for images and data to send
-            expectedSettings.puDataToSend.send |= 370734;
+            expectedSettings.puDataToSend.send |= (int)(SDKExtra.DataFieldToSend.AllImages |
+                SDKExtra.DataFieldToSend.SSSECURITYCHECK | SDKExtra.DataFieldToSend.SSSMARTCARD);
             // Clear bits in the special data settings
-            expectedSettings.puDataToSend.special &= ~360494;
+            expectedSettings.puDataToSend.special &= ~(int)SDKExtra.DataFieldToSend.AllImages;
             // Set bits in the special data settings
-            expectedSettings.puDataToSend.special |= 2090;
+            expectedSettings.puDataToSend.special |= (int)(SDKExtra.DataFieldToSend.SSVISIBLEIMAGE |
+                SDKExtra.DataFieldToSend.SSUVIMAGE | SDKExtra.DataFieldToSend.SSPHOTOIMAGE |
+                SDKExtra.DataFieldToSend.SSSECURITYCHECK);
 
             expectedSettings.puDataToSend.rfid.puGetBACStatus = 1;
             expectedSettings.puDataToSend.rfid.puDG1MRZData = 1;

@@ -68,13 +68,13 @@ namespace EPIUtils
             object oValue;
 
             stRegKey = @"HKEY_CURRENT_USER\" + stDebugRegKey;
-            oValue = Registry.GetValue(stRegKey, stFlag, (int)0);
+            oValue = Registry.GetValue(stRegKey, stFlag, 0);
             nValue = (oValue == null) ? 0 : (int)oValue;
 
             if (nValue == 0)
             {
                 stRegKey = @"HKEY_LOCAL_MACHINE\" + stDebugRegKey;
-                oValue = Registry.GetValue(stRegKey, stFlag, (int)0);
+                oValue = Registry.GetValue(stRegKey, stFlag, 0);
                 nValue = (oValue == null) ? 0 : (int)oValue;
             }
             return (nValue != 0);
@@ -97,7 +97,8 @@ namespace EPIUtils
                     string stFileName = Path.Combine(stLogFolder, "EPITraceLog.txt");
 
                     // Activate text file trace logging
-                    this.gaerror.SetLogOptions(3, stFileName);
+                    this.gaerror.SetLogOptions(
+                        (short)EPIBUILDER.GAErrorCategories.gaerrErrorLevel_Trace, stFileName);
                 }
             }
             catch (Exception)
@@ -121,7 +122,8 @@ namespace EPIUtils
                     string stMessage = string.Format(stFormat, args);
                     // Write to Console and log if present
                     Console.WriteLine(stMessage);
-                    this.gaerror.TraceMessage(1, stMessage);
+                    this.gaerror.TraceMessage(
+                        (short)EPIBUILDER.GAErrorCategories.gaerrErrorLevel_Error, stMessage);
                 }
             }
             catch (Exception)

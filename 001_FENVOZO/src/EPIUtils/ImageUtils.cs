@@ -51,8 +51,8 @@ namespace EPIUtils
         {
             MemoryStream ms = null;
             byte[] bytes = null;
-            IntPtr hMemory = new IntPtr(0);
-            IntPtr buff = new IntPtr(0);
+            IntPtr hMemory = IntPtr.Zero;
+            IntPtr buff = IntPtr.Zero;
             System.Drawing.Image image = null;
 
             try
@@ -76,7 +76,7 @@ namespace EPIUtils
                     Marshal.Copy(buff, bytes, 0, iMemSize);
                     DLLKernel32.GlobalUnlock(hMemory);
                     // Cleared after the unlock so the finally block does not unlock a second time.
-                    buff = new IntPtr(0);
+                    buff = IntPtr.Zero;
 
                     ms = new MemoryStream(bytes);
                     image = System.Drawing.Image.FromStream(ms);
@@ -100,8 +100,8 @@ namespace EPIUtils
         /// </summary>
         public static GAImage LoadGAImageFromMemory(byte[] rgbImage, EPIBUILDER.ImageFormat format)
         {
-            IntPtr pGMemImage = new IntPtr(0);
-            IntPtr pImageData = new IntPtr(0);
+            IntPtr pGMemImage = IntPtr.Zero;
+            IntPtr pImageData = IntPtr.Zero;
             GAImage gaimage = null;
 
             try
@@ -113,14 +113,14 @@ namespace EPIUtils
                 DLLKernel32.GlobalUnlock(pGMemImage);
                 // Cleared after the unlock so the finally block unlocks only if the copy threw
                 // while the block was locked.
-                pImageData = new IntPtr(0);
+                pImageData = IntPtr.Zero;
 
                 gaimage = new GAImage();
                 gaimage.SetImageData((int)pGMemImage, cbImage,
                     (int)format, 0);
 
                 // Image object now owns memory handle
-                pGMemImage = new IntPtr(0);
+                pGMemImage = IntPtr.Zero;
             }
             finally
             {

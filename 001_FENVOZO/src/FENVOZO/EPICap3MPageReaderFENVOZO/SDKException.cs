@@ -44,11 +44,7 @@ namespace FENVOZO.EPICap3MPageReaderFENVOZO
             // base is not included.
             get
             {
-                string stMessage = null;
-
-                stMessage = string.Format(Strings.ErrSDKFormat, (int)this.SDKError, this.SDKError);
-
-                return stMessage;
+                return string.Format(Strings.ErrSDKFormat, (int)this.SDKError, this.SDKError);
             }
         }
 

@@ -207,8 +207,7 @@ namespace CalveRio.EPIBuilder.EPIDocumentInfo
                 ClearImageTypes();
                 // Split on commas with each part trimmed; an empty part, as in "visible,", throws
                 // through GetImageTypeForName.
-                String stImageString2 = stImageString.ToLower();
-                String[] astImageTypes = stImageString2.Split(',');
+                String[] astImageTypes = stImageString.ToLower().Split(',');
                 foreach (String stImageType in astImageTypes)
                 {
                     // A bad name throws part way through, leaving the list cleared and partly

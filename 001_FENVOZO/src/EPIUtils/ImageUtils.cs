@@ -240,8 +240,8 @@ namespace EPIUtils
             }
 
             // Products are taken as long so large sides cannot overflow int in the comparison.
-            if ((long)(sizeRatio.Width) * (long)(size.Height) <
-                (long)(size.Width) * (long)(sizeRatio.Height))
+            if ((long)sizeRatio.Width * size.Height <
+                (long)size.Width * sizeRatio.Height)
             {
                 // Enlarge Height
                 size.Height = ImageUtils.MulDiv(size.Width, sizeRatio.Height,
@@ -262,7 +262,7 @@ namespace EPIUtils
         {
             // Adding 0.5 before truncating rounds halves up: MulDiv(10, 1, 3) is 3 and MulDiv(5,
             // 1, 2) is 3. Negative results truncate toward zero, so -2.5 becomes -2.
-            return (int)((double)(number) * (double)(numerator) / denominator + 0.5);
+            return (int)((double)number * numerator / denominator + 0.5);
         }
     }
 }
